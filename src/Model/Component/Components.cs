@@ -1,0 +1,10 @@
+namespace ETModel
+{
+    public class ShopComponent
+    {
+    }
+
+    public class GiftPackComponent
+    {
+    }
+}

@@ -1,0 +1,58 @@
+namespace ETModel
+{
+    public static class CommonKey
+    {
+        public const string Plan = "plan";
+        public const string ConfigId = "configId";
+        public const string IsQuick = "isQuick";
+        public const string Chapter = "chapter";
+        public const string Key = "key";
+        public const string Num = "num";
+        public const string Name = "name";
+        public const string From = "from";
+        public const string To = "to";
+        public const string Index = "index";
+        public const string Value = "value";
+        public const string Orders = "orders";
+        public const string Disables = "disables";
+        public const string Values = "values";
+    }
+
+    public static class ItemFixedId
+    {
+        public const int Diamond = 1002;
+        public const int HeroSpiritCoin = 1294;
+        public const int SkillPoint = 1295;
+    }
+
+    public static class ShopType
+    {
+        public const int HeroSpirit = 12;
+    }
+
+    public static class RankType
+    {
+        public const int HeroSpirit = 30;
+    }
+
+    public enum MessageType
+    {
+        RefreshCultivateData = 11,
+    }
+
+    public enum QueryType
+    {
+        HeroSpirit = 20,
+    }
+
+    public static class MessageArg
+    {
+        public const int MessHeroSpirit = (int)QueryType.HeroSpirit;
+    }
+
+    public enum TaskType
+    {
+        HeroSpiritActive = 301,
+        HeroSpiritDraw = 302,
+    }
+}
