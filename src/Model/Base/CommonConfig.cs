@@ -7,7 +7,7 @@ namespace ETModel
     /// <summary>
     /// 常量表: Config/CommonConfig.txt，每行 {"Id":字段名,"Value":值}
     /// </summary>
-    public static class CommonConfig
+    public static partial class CommonConfig
     {
         public static int[] HeroSpiritChapterCond;
         public static int[] HeroSpiritBoxItem;

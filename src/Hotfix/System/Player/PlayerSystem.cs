@@ -4,7 +4,7 @@ using ETModel;
 
 namespace ETHotfix
 {
-    public static class PlayerSystem
+    public static partial class PlayerSystem
     {
         public static Player Create(long guid)
         {

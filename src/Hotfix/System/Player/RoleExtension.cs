@@ -2,7 +2,7 @@ using ETModel;
 
 namespace ETHotfix
 {
-    public static class RoleExtension
+    public static partial class RoleExtension
     {
         public static int GetItemNum(this Role self, int itemId) => self.Player.GetItemNum(itemId);
 
