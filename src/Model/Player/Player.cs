@@ -12,6 +12,7 @@ namespace ETModel
         public DData Items = new DData();
         public DData Records = new DData();
         public Role Role = new Role();
+        public PlayerProfile Profile = new PlayerProfile();
         public ShopContainer Shops = new ShopContainer();
         public HeroSpiritInfo HeroSpiritInfo = new HeroSpiritInfo();
         public HeroSpiritContainer HeroSpiritContainer = new HeroSpiritContainer();

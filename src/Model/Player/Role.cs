@@ -14,6 +14,8 @@ namespace ETModel
         public DData GiftPacks = new DData();
         public CultivateData CultivateData = new CultivateData();
 
+        public PlayerProfile Profile => Player.Profile;
+
         /// <summary>
         /// 本次请求获得的奖励
         /// </summary>

@@ -1,0 +1,9 @@
+namespace ETModel
+{
+    /// <summary>
+    /// 玩家档案
+    /// </summary>
+    public partial class PlayerProfile
+    {
+    }
+}
