@@ -23,7 +23,11 @@ namespace ETHotfix
         public static async ETTask<DData> Handle(Player player, string line)
         {
             var parts = line.Trim().Split(' ', 2);
-            var reply = await Call(player, parts[0], ParseArgs(parts.Length > 1 ? parts[1] : null));
+            var gm = parts[0] == "gm" && parts.Length > 1;
+            if (gm)
+                parts = parts[1].Split(' ', 2);
+            var args = ParseArgs(parts.Length > 1 ? parts[1] : null);
+            var reply = await (gm ? DebugComponentSystem.Run(player, parts[0], args) : Call(player, parts[0], args));
             if (player.ExtraMessages.Count > 0)
             {
                 reply = new DData(reply) { ["messages"] = player.ExtraMessages.ToList() };

@@ -33,6 +33,7 @@ namespace ETModel
     public static class RankType
     {
         public const int HeroSpirit = 30;
+        public const int Ladder = 1, TrialTowerRankRate = 41, TrialTowerRankFloor = 42;
     }
 
     public enum MessageType
@@ -43,11 +44,14 @@ namespace ETModel
     public enum QueryType
     {
         HeroSpirit = 20,
+        PowerChip = 21, Zodiac, HeroPicture, OriginAltar, CollectInfo, VipInfo,
     }
 
     public static class MessageArg
     {
         public const int MessHeroSpirit = (int)QueryType.HeroSpirit;
+        public const int MessPowerChip = (int)QueryType.PowerChip, MessZodiac = (int)QueryType.Zodiac, MessHeroPicture = (int)QueryType.HeroPicture;
+        public const int MessOriginAltar = (int)QueryType.OriginAltar, MessCollectInfo = (int)QueryType.CollectInfo, MessVipInfo = (int)QueryType.VipInfo;
     }
 
     public enum TaskType

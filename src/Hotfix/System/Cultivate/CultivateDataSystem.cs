@@ -3,7 +3,7 @@ using ETModel;
 
 namespace ETHotfix
 {
-    public static class CultivateDataSystem
+    public static partial class CultivateDataSystem
     {
         private static void Refresh(this CultivateData self, string system, Dictionary<int, long> attrs)
         {
