@@ -29,6 +29,7 @@ namespace Server.Tests
             Assert.Equal(160, Attr(player, 1));
             Assert.Equal("NotEnough_Item", player.Run("HEROSPIRIT_STAR {\"configId\":1}").Error());
             Assert.Equal(11, player.HeroSpiritInfo.MaxAchieve);
+            Assert.True(player.Role.GiftPacks.ContainsKey("1"));
         }
 
         [Fact]

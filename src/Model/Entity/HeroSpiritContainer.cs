@@ -19,6 +19,7 @@ namespace ETModel
         {
             var ens = base.New(uid);
             ens.Parent = this;
+            HeroSpiritContainerExtension.Bind(this, ens, true);
             return ens;
         }
 
