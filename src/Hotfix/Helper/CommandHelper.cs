@@ -23,6 +23,8 @@ namespace ETHotfix
         public static async ETTask<DData> Handle(Player player, string line)
         {
             var parts = line.Trim().Split(' ', 2);
+            if (parts[0] == "battle")
+                return BattleHelper.Battle(ParseArgs(parts[1]));
             var reply = await Call(player, parts[0], ParseArgs(parts.Length > 1 ? parts[1] : null));
             if (player.ExtraMessages.Count > 0)
             {

@@ -7,7 +7,7 @@ namespace ETModel
     [AsyncMethodBuilder(typeof(ETAsyncTaskMethodBuilder))]
     public class ETTask : ICriticalNotifyCompletion
     {
-        private Action callback;
+        private System.Action callback;
         protected Exception exception;
 
         public bool IsCompleted { get; protected set; }
@@ -36,9 +36,9 @@ namespace ETModel
             SetResult();
         }
 
-        public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
+        public void OnCompleted(System.Action continuation) => UnsafeOnCompleted(continuation);
 
-        public void UnsafeOnCompleted(Action continuation)
+        public void UnsafeOnCompleted(System.Action continuation)
         {
             if (IsCompleted)
                 continuation();
