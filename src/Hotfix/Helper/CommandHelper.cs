@@ -23,6 +23,8 @@ namespace ETHotfix
         public static async ETTask<DData> Handle(Player player, string line)
         {
             var parts = line.Trim().Split(' ', 2);
+            if (parts[0] == "battle")
+                return BattleHelper.Battle(ParseArgs(parts[1]));
             var gm = parts[0] == "gm" && parts.Length > 1;
             if (gm)
                 parts = parts[1].Split(' ', 2);
