@@ -33,6 +33,10 @@ namespace ETModel
     public static class RankType
     {
         public const int HeroSpirit = 30;
+        /// <summary>
+        /// 主题活动榜: 加活动配置id
+        /// </summary>
+        public const int Theme = 100000;
     }
 
     public enum MessageType

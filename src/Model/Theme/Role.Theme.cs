@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+namespace ETModel
+{
+    public partial class Role
+    {
+        /// <summary>
+        /// 活动配置id -> 主题活动
+        /// </summary>
+        public Dictionary<string, Theme> Themes = new Dictionary<string, Theme>();
+    }
+
+    public partial class PlayerProfile
+    {
+        /// <summary>
+        /// 已完成的新手引导
+        /// </summary>
+        public DData Tutorials = new DData();
+    }
+
+    /// <summary>
+    /// 世界聊天: 待发的全服喇叭
+    /// </summary>
+    public class ChatComponent
+    {
+        public readonly List<DData> Horns = new List<DData>();
+    }
+}
