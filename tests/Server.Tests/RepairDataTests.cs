@@ -54,6 +54,17 @@ namespace Server.Tests
             Assert.Empty(unit.Emblems);
             Assert.Empty(player.Role.Emblems.Items);
 
+            var present = (ThemePresent)player.Role.GetThemeByType(ThemeType.NationalDay);
+            present.Bonused["1"] = 1;
+            var sign = player.Role.GetActivity<ActivityDailySign>(ActivityType.DailySignIn);
+            Activity.BonusFlag.Set(sign, 1);
+            sign.Times = 4;
+            Repair(player, "nationalday");
+            Repair(player, "dailysign");
+            Assert.Empty(present.Bonused);
+            Assert.False(Activity.BonusFlag.Check(sign, 1));
+            Assert.Equal(5, sign.ProgValue);
+
             player.Role.VipLevel = 5;
             var reply = Repair(player, "adventure");
             Assert.Equal(0, player.Role.CultivateData.Attrs["VIP"].QueryLong("3"));
@@ -96,6 +107,20 @@ namespace Server.Tests
             var ranks = Redis.COMMON.LoadDDataAsync(ladder.HASH_KEY).Wait();
             Assert.Equal(new DData(player.Guid.ToString(), "1"), ranks);
             Assert.Equal(1, player.Role.LadderInfo.QueryInt("Rank"));
+        }
+
+        [Fact]
+        public void ThemeBossDamageCountsUntilZoneReset()
+        {
+            var player = TestHelper.NewPlayer();
+            Db.KeyDelete("ZoneThemeComponent:13");
+            Repair(player, "themeBossDamage", ",\"id\":13,\"damage\":300");
+            var reply = Repair(player, "themeBossDamage", ",\"id\":13,\"damage\":200");
+            Assert.Equal(500, reply.QueryLong("damage"));
+            Assert.Equal(500, reply.QueryLong("total"));
+            Assert.Equal(0, Repair(player, "themeBoss", ",\"id\":13").QueryInt("code"));
+            Assert.Equal(200, Repair(player, "themeBossDamage", ",\"id\":13,\"damage\":200").QueryLong("total"));
+            Assert.Equal("Activity_Over", Repair(player, "themeBossDamage", ",\"id\":1,\"damage\":5").Error());
         }
 
         [Fact]

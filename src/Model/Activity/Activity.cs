@@ -6,14 +6,23 @@ namespace ETModel
     /// 角色的活动数据
     /// </summary>
     [BsonKnownTypes(typeof(ActivityDailySign))]
-    public partial class Activity
+    public class Activity
     {
+        public static readonly FlagField<Activity> BonusFlag = new FlagField<Activity>(activity => activity.Bonused);
+        public static readonly FlagField<Activity> VipBonusFlag = new FlagField<Activity>(activity => activity.VipBonused);
+
         public int ProgValue;
+
+        /// <summary>
+        /// 已领的奖励、VIP奖励
+        /// </summary>
+        public DData Bonused = new DData(), VipBonused = new DData();
 
         public void Clear()
         {
             ProgValue = 0;
-            Flags.Clear();
+            Bonused.Clear();
+            VipBonused.Clear();
         }
     }
 

@@ -34,6 +34,10 @@ namespace ETModel
     {
         public const int HeroSpirit = 30;
         public const int Ladder = 1, TrialTowerRankRate = 41, TrialTowerRankFloor = 42;
+        /// <summary>
+        /// 主题活动榜: 加活动配置id
+        /// </summary>
+        public const int Theme = 100000;
     }
 
     public enum MessageType

@@ -50,6 +50,11 @@ namespace ETHotfix
     public static class ZoneThemeComponentSystem
     {
         public static void Reset(this ZoneThemeComponent self, int themeId) => self.Clear($":{themeId}");
+
+        /// <summary>
+        /// 活动的区服总伤害
+        /// </summary>
+        public static long AddDamage(this ZoneThemeComponent self, int themeId, long damage) => Redis.COMMON.Database.HashIncrement($"{self.Key}:{themeId}", "Damage", damage);
     }
 
     public static class LadderComponentSystem
