@@ -15,6 +15,8 @@ namespace ETModel
         public const int PaperKite = 138;
         public const int SpringOutingVip = 140;
         public const int MarketDraw = 203;
+        public const int NationalDay = 150;
+        public const int ThemeBoss = 160;
     }
 
     /// <summary>

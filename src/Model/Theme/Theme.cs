@@ -11,7 +11,7 @@ namespace ETModel
     /// 角色的主题活动，ID为活动配置id
     /// </summary>
     [BsonKnownTypes(typeof(IceSnowWish), typeof(SpringOutingWish), typeof(DodgeBall), typeof(PaperKite), typeof(IceSnowDraw), typeof(SpringOutingDraw),
-        typeof(IceSnowHouse), typeof(IceSnowVip), typeof(SpringOutingVip), typeof(MarketDraw))]
+        typeof(IceSnowHouse), typeof(IceSnowVip), typeof(SpringOutingVip), typeof(MarketDraw), typeof(ThemePresent), typeof(ThemeBoss))]
     public class Theme
     {
         public int ID;

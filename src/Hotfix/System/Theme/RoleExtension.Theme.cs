@@ -34,6 +34,8 @@ namespace ETHotfix
             ThemeType.IceSnowVip => new IceSnowVip(),
             ThemeType.SpringOutingVip => new SpringOutingVip(),
             ThemeType.MarketDraw => new MarketDraw(),
+            ThemeType.NationalDay => new ThemePresent(),
+            ThemeType.ThemeBoss => new ThemeBoss(),
             _ => null,
         };
 
