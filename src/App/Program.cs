@@ -27,6 +27,7 @@ namespace App
 
             LoadConfigs();
             _ = Redis.COMMON;
+            LadderComponent.Instance.Init().GetResult();
             Player player;
             if (File.Exists(playerFile))
             {
