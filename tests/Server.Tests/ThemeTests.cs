@@ -99,7 +99,7 @@ namespace Server.Tests
             player.Role.GetTheme<IceSnowDraw>(3).DrawCount = 199;
             var horns = SingleComponent<ChatComponent>.Instance.Horns.Count;
             player.Run("ICESNOW_DRAW {'id':3,'num':2}");
-            Assert.Equal(new[] { 1, 2, 5 }, new[] { Num(3013), Num(3014), player.GetRecord(1022) });
+            Assert.Equal(new[] { 1, 2, 5 }, new[] { Num(3013), Num(3014), player.Role.Daily.Records.QueryInt("1022") });
             Assert.Equal(horns + 1, SingleComponent<ChatComponent>.Instance.Horns.Count);
             Assert.Equal("Activity_Over", Err("ICESNOW_DRAW {'id':11,'num':1}"));
             Assert.Equal("Activity_Over", Err("ICESNOW_DRAW_CHANGE {'id':11,'pool':11}"));

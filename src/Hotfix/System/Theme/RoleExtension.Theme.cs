@@ -70,7 +70,7 @@ namespace ETHotfix
             self.Rewards[uid.UID()] = RewardInfo.Create(uid, itemId, num).Export();
         }
 
-        public static void AddDailyRecord(this Role self, int key, int num) => self.Player.SetRecord(key, self.Player.GetRecord(key) + num);
+        public static void AddDailyRecord(this Role self, int key, int num) => self.Daily.Records[key.ToString()] = self.Daily.Records.QueryInt(key.ToString()) + num;
     }
 
     public static partial class PlayerSystem
