@@ -62,6 +62,20 @@ namespace Server.Tests
             Assert.Equal((4, false), (reply.QueryInt("frames"), reply.QueryBoolean("released")));
         }
 
+        [Fact]
+        public void ReleaseData()
+        {
+            const string units = "{id:2,hp:500,position:2},{id:3,hp:100,attack:300}";
+            var reply = Battle("skill:8,targets:[2]", units);
+            Assert.Equal((500, 2), (Unit(reply, 2), Unit(reply, 2, "position")));
+            reply = Battle("skill:8,targets:[2],release:{ReleaseDamage:100}", units);
+            Assert.Equal((400, 4, 0), (Unit(reply, 2), Unit(reply, 2, "position"), reply.QueryInt("cooldown")));
+            Assert.Equal(200, Unit(Battle("skill:8,targets:[2],release:{ReleaseDamage:100,CheckTriggerId:3}", units), 2));
+            reply = Battle("skill:8,targets:[2],release:{ReleaseDamage:100,Wave:1,AtkIndex:1},tree:{Position:{x:3}}", "{id:2,hp:500,position:2,abnormal:1}");
+            Assert.Equal((300, 0, 5), (Unit(reply, 2), Unit(reply, 2, "position"), reply.QueryInt("cooldown")));
+            Assert.Equal(200, Unit(Battle("skill:9,targets:[2],release:{CauseCure:300}", "{id:2,hp:500}"), 2));
+        }
+
         /// <summary>
         /// 与编辑器一样, 通过字段的ChangeTrigger调用私有方法
         /// </summary>

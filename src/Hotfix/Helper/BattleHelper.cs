@@ -9,7 +9,7 @@ namespace ETHotfix
     public static class BattleHelper
     {
         /// <summary>
-        /// battle {json}: 在新战场中由施法者对目标释放技能, 逐帧运行行为树到结束(最多frames帧), 返回单位与技能冷却
+        /// battle {json}: 在新战场中由施法者对目标释放技能, 逐帧运行行为树到结束(最多frames帧), release预设释放数据, 返回单位与技能冷却
         /// </summary>
         public static DData Battle(DData args)
         {
@@ -19,7 +19,7 @@ namespace ETHotfix
                 var data = new DData(value);
                 var unit = new SubUnit { Id = data.QueryLong("id"), BattleField = battleField, Position = { x = data.QueryFloat("position") } };
                 unit.LifeComponent = new LifeComponent { MaxHp = data.QueryInt("maxHp", data.QueryInt("hp")), CurHp = data.QueryInt("hp") };
-                unit.UnitData = new UnitData { BaseAttack = data.QueryInt("attack"), Defence = data.QueryInt("defence"), Crit = data.QueryInt("crit"), Shield = { TotalRemainShield = data.QueryInt("shield") }, CustomBuff = data.QueryDData("buff") ?? new DData() };
+                unit.UnitData = new UnitData { BaseAttack = data.QueryInt("attack"), Defence = data.QueryInt("defence"), Crit = data.QueryInt("crit"), InAbnormalCount = data.QueryInt("abnormal"), Shield = { TotalRemainShield = data.QueryInt("shield") }, CustomBuff = data.QueryDData("buff") ?? new DData() };
                 unit.MoveComponent = new MoveComponent { Unit = unit };
                 unit.SkillComponent = new SkillComponent { Unit = unit };
                 battleField.Units[unit.Id] = unit;
@@ -34,7 +34,8 @@ namespace ETHotfix
                 caster.SkillComponent.Skills.Add(new SkillData { Unit = caster, Config = SkillConfigCategory.Instance.Get(id), IsMainRefSkill = true });
             var targets = new LongArray();
             targets.AddRange(args.QueryIntList("targets").Select(id => (long)id));
-            ETTask released = battleField.Release(skill, targets, data => { foreach (var pair in args.QueryDData("tree") ?? new DData()) data[pair.Key] = pair.Value; });
+            ETTask released = battleField.Release(skill, targets, data => data.Merge(args.QueryDData("tree")));
+            battleField.SkillRelease.Get(battleField.Trees[0].ReleaseId).Merge(args.QueryDData("release"));
             int frame = 0;
             for (int frames = args.QueryInt("frames", 10); frame < frames && battleField.Trees.Count > 0; frame++)
                 battleField.Tick();
