@@ -44,6 +44,10 @@ namespace Server.Tests
             Assert.Equal(0, player.GetItemNum(1301));
             Assert.Equal("NotEnough_Item", player.Run("HEROSPIRIT_STAR {\"configId\":1,\"isQuick\":true}").Error());
             Assert.Equal("Data_Error", player.Run("HEROSPIRIT_ACTIVE {\"plan\":1,\"configId\":2,\"isQuick\":true}").Error());
+            // 1302与1303各自买得起，合计30买不起: 一件也不买
+            player.Items["1002"] = 25;
+            Assert.Equal("NotEnough_Item", player.Run("HEROSPIRIT_ACTIVE {\"configId\":2,\"isQuick\":true}").Error());
+            Assert.Equal((25, 0), (player.GetItemNum(1002), player.GetItemNum(1302)));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ETHotfix;
 using ETModel;
 using Xunit;
@@ -6,7 +7,7 @@ namespace Server.Tests
 {
     public class ThemeTests
     {
-        private readonly Player player = TestHelper.NewPlayer((1002, 60), (3001, 5), (3101, 3), (3201, 2), (3204, 1));
+        private readonly Player player = TestHelper.NewPlayer((1002, 60), (3001, 5), (3101, 3), (3201, 2), (3204, 1), (3221, 1));
 
         public ThemeTests() => player.Profile.Tutorials["DodgeBall"] = player.Profile.Tutorials["PaperKite"] = true;
 
@@ -97,10 +98,9 @@ namespace Server.Tests
             Assert.Null(Err("ICESNOW_DRAW_CHANGE {'id':3,'pool':103}"));
             // 卡池103: 大奖权重0，只有第200次保底出
             player.Role.GetTheme<IceSnowDraw>(3).DrawCount = 199;
-            var horns = SingleComponent<ChatComponent>.Instance.Horns.Count;
-            player.Run("ICESNOW_DRAW {'id':3,'num':2}");
+            var horn = Assert.Single(player.Run("ICESNOW_DRAW {'id':3,'num':2}").Query<List<DData>>("messages"));
             Assert.Equal(new[] { 1, 2, 5 }, new[] { Num(3013), Num(3014), player.Role.Daily.Records.QueryInt("1022") });
-            Assert.Equal(horns + 1, SingleComponent<ChatComponent>.Instance.Horns.Count);
+            Assert.Equal((1, 3013), (horn.QueryInt("horn"), horn.Query<object[]>("args")[1]));
             Assert.Equal("Activity_Over", Err("ICESNOW_DRAW {'id':11,'num':1}"));
             Assert.Equal("Activity_Over", Err("ICESNOW_DRAW_CHANGE {'id':11,'pool':11}"));
             player.Run("SPRINGOUTING_DRAW {'id':6,'num':2}");
@@ -140,13 +140,17 @@ namespace Server.Tests
             Assert.Equal("NotEnough_Item", Err("MARKET_DRAW {'id':10,'num':2}"));
             player.Run("MARKET_DRAW {'id':10,'num':1}");
             var theme = player.Role.GetTheme<MarketDraw>(10);
-            Assert.Equal(new[] { 0, 2, 1, 10, 3201 }, new[] { Num(3204), Num(3212), Num(3206), theme.ProgValue2, theme.DrawToken });
+            Assert.Equal(new[] { 0, 1, 1, 10, 3201 }, new[] { Num(3204), Num(3211) + Num(3212) / 2, Num(3206), theme.ProgValue2, theme.DrawToken });
             Assert.Equal(3, player.Run("MARKET_DRAW {'id':10,'num':2}").Count);
             Assert.Equal(new[] { 0, 12 }, new[] { Num(3205), theme.ProgValue2 });
             Assert.Equal("Data_Error", Err("MARKET_EXCHANGE {'id':10,'no':2,'num':1}"));
             Assert.Null(Err("MARKET_EXCHANGE {'id':10,'no':1,'num':2}"));
             Assert.Equal(new[] { 40, 2 }, new[] { Num(1002), Num(3207) });
             Assert.Equal("Theme_Exchange_Limit", Err("MARKET_EXCHANGE {'id':10,'no':1,'num':1}"));
+            // ThemeId 204: 积分为代币奖励的第二项
+            Err("MARKET_CHANGETOKEN {'id':14,'item':3221}");
+            player.Run("MARKET_DRAW {'id':14,'num':1}");
+            Assert.Equal(new[] { 20, 20 }, new[] { player.Role.GetTheme<MarketDraw>(14).ProgValue2, Num(3226) });
         }
     }
 }

@@ -17,12 +17,4 @@ namespace ETModel
         /// </summary>
         public DData Tutorials = new DData();
     }
-
-    /// <summary>
-    /// 世界聊天: 待发的全服喇叭
-    /// </summary>
-    public class ChatComponent
-    {
-        public readonly List<DData> Horns = new List<DData>();
-    }
 }

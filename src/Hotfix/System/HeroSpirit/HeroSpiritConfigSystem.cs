@@ -16,18 +16,22 @@ namespace ETHotfix
             if (!player.HeroSpiritContainer.IsChapterUnlock(plan, self.Chapter))
                 return "HeroSpirit_ChapterLock";
             var needShop = false;
+            var price = 0;
             foreach (var need in self.Needs)
             {
                 if (player.HeroSpiritInfo.GetPlanItemRemain(plan, need) > 0)
                     continue;
-                if (!isQuick || !CanBuy(player, need))
+                if (!isQuick || !CanBuy(player, need, ref price))
                     return "NotEnough_Item";
                 needShop = true;
             }
             return needShop ? "HeroSpirit_Need_Shop" : null;
         }
 
-        private static bool CanBuy(Player player, int itemId)
+        /// <summary>
+        /// 商店可买到该道具，且钻石够付price加上它的价格(计入price)
+        /// </summary>
+        private static bool CanBuy(Player player, int itemId, ref int price)
         {
             var shop = player.Shops.Get(ShopType.HeroSpirit);
             if (shop == null)
@@ -36,8 +40,11 @@ namespace ETHotfix
             {
                 var id = (int)RadixHelper.UID(pair.Key);
                 var config = shop.GetGoodsConfig(id);
-                if (config != null && config.Item == itemId && !shop.IsSellout(id) && player.GetItemNum(ItemFixedId.Diamond) >= config.Price)
+                if (config != null && config.Item == itemId && !shop.IsSellout(id) && player.GetItemNum(ItemFixedId.Diamond) >= price + config.Price)
+                {
+                    price += config.Price;
                     return true;
+                }
             }
             return false;
         }

@@ -33,7 +33,7 @@ namespace ETHotfix
             ThemeType.IceSnowHouse => new IceSnowHouse(),
             ThemeType.IceSnowVip => new IceSnowVip(),
             ThemeType.SpringOutingVip => new SpringOutingVip(),
-            ThemeType.MarketDraw => new MarketDraw(),
+            ThemeType.MarketDraw or 204 => new MarketDraw(),
             ThemeType.NationalDay => new ThemePresent(),
             ThemeType.ThemeBoss => new ThemeBoss(),
             _ => null,
@@ -76,9 +76,9 @@ namespace ETHotfix
     public static partial class PlayerSystem
     {
         /// <summary>
-        /// 全服喇叭: 放进世界聊天的待发队列
+        /// 全服喇叭: 推给在线玩家(单进程中即本玩家)
         /// </summary>
-        public static void Horn(this Player self, HornType type, params object[] args) => SingleComponent<ChatComponent>.Instance.Horns.Add(new DData { { "type", (int)type }, { "args", args } });
+        public static void Horn(this Player self, HornType type, params object[] args) => self.ExtraMessages.Add(new DData { { "horn", (int)type }, { "args", args } });
     }
 
     public static partial class PlayerProfileSystem
