@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ETHotfix;
 using ETModel;
 using Xunit;
@@ -14,6 +15,11 @@ namespace Server.Tests
         private string Err(string line) => player.Run(line).Error();
 
         private int Num(int item) => player.GetItemNum(item);
+
+        /// <summary>
+        /// 回复中的奖励数, 不计喇叭推送
+        /// </summary>
+        private int Rewards(string line) => player.Run(line).Keys.Count(key => key != "messages");
 
         [Fact]
         public void WishSelect()
@@ -91,7 +97,7 @@ namespace Server.Tests
         public void Draw()
         {
             Assert.Equal("NotEnough_Item", Err("ICESNOW_DRAW {'id':3,'num':6}"));
-            Assert.Equal(4, player.Run("ICESNOW_DRAW {'id':3,'num':3}").Count);
+            Assert.Equal(4, Rewards("ICESNOW_DRAW {'id':3,'num':3}"));
             Assert.Equal(3, Num(3011) + Num(3012) / 5);
             Assert.Equal(new[] { 2, 3 }, new[] { Num(3001), Num(3002) });
             Assert.Equal("Data_Error", Err("ICESNOW_DRAW_CHANGE {'id':3,'pool':7}"));
@@ -141,7 +147,7 @@ namespace Server.Tests
             player.Run("MARKET_DRAW {'id':10,'num':1}");
             var theme = player.Role.GetTheme<MarketDraw>(10);
             Assert.Equal(new[] { 0, 1, 1, 10, 3201 }, new[] { Num(3204), Num(3211) + Num(3212) / 2, Num(3206), theme.ProgValue2, theme.DrawToken });
-            Assert.Equal(3, player.Run("MARKET_DRAW {'id':10,'num':2}").Count);
+            Assert.Equal(3, Rewards("MARKET_DRAW {'id':10,'num':2}"));
             Assert.Equal(new[] { 0, 12 }, new[] { Num(3205), theme.ProgValue2 });
             Assert.Equal("Data_Error", Err("MARKET_EXCHANGE {'id':10,'no':2,'num':1}"));
             Assert.Null(Err("MARKET_EXCHANGE {'id':10,'no':1,'num':2}"));
