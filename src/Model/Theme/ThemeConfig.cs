@@ -46,7 +46,7 @@ namespace ETModel
     /// <summary>
     /// 主题子表的行: 属于活动MainId的第Table张子表，表内以No为键
     /// </summary>
-    [BsonKnownTypes(typeof(IceSnowWishConfig), typeof(SpringOutingWishConfig), typeof(ThemeDrawPropConfig))]
+    [BsonKnownTypes(typeof(IceSnowWishConfig), typeof(HalloweenWishConfig), typeof(SpringOutingWishConfig), typeof(ThemeDrawPropConfig))]
     public class ThemeConfig : Config
     {
         public int MainId;
