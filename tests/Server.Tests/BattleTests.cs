@@ -60,6 +60,13 @@ namespace Server.Tests
             }
             reply = Battle("skill:6,targets:[2],frames:4", "{id:2,hp:5000}");
             Assert.Equal((4, false), (reply.QueryInt("frames"), reply.QueryBoolean("released")));
+            // 两帧之间请求停止: 停下上一帧进行中的节点
+            var stops = 0;
+            var tree = new ETRuntimeTree { Nodes = { isStop => { stops += isStop ? 1 : 0; return NPBehave.Action.Result.Progress; } } };
+            Assert.True(tree.Tick());
+            tree.RequestStop();
+            Assert.False(tree.Tick());
+            Assert.Equal(1, stops);
         }
 
         [Fact]

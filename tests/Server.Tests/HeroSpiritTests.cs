@@ -98,6 +98,10 @@ namespace Server.Tests
             Assert.Equal(5, player.GetItemNum(1295));
             Assert.Equal(0, Attr(player, 4));
             Assert.Equal("Data_Error", player.Run("HEROSPIRIT_SKILL_AWAKE {\"configId\":1}").Error());
+            // 许愿建出的未激活天赋, 觉醒后激活
+            player.Run("HEROSPIRIT_WISH {\"configId\":6}");
+            Assert.Null(player.Run("HEROSPIRIT_SKILL_AWAKE {\"configId\":6}").Error());
+            Assert.Equal(20, Attr(player, 4));
         }
 
         [Fact]

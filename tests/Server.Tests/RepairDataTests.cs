@@ -65,6 +65,10 @@ namespace Server.Tests
             Assert.False(Activity.BonusFlag.Check(sign, 1));
             Assert.Equal(5, sign.ProgValue);
 
+            player.SetRecord(RecordType.HeroUnlock, 1001, true);
+            Repair(player, "figure");
+            Assert.Equal(new[] { "5001" }, player.Profile.HeadIcons.Keys);
+
             player.Role.VipLevel = 5;
             var reply = Repair(player, "adventure");
             Assert.Equal(0, player.Role.CultivateData.Attrs["VIP"].QueryLong("3"));

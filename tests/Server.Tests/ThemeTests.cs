@@ -49,6 +49,8 @@ namespace Server.Tests
             theme.Seed = 7;
             Assert.Equal("Data_Error", Err("ICESNOW_DODGEBALL_BALANCE {'id':2,'seed':7,'score':60,'nums':[2,2,3,1]}"));
             theme.Seed = 7;
+            Assert.Equal("Data_Error", Err("ICESNOW_DODGEBALL_BALANCE {'id':2,'seed':7,'score':50,'nums':[2,2,3,1,1,2],'time':-100}"));
+            theme.Seed = 7;
             Assert.Null(Err("ICESNOW_DODGEBALL_BALANCE {'id':2,'seed':7,'score':50,'nums':[2,2,3,1,1,2],'time':30.5}"));
             Assert.Equal(509694, theme.MaxRankScore);
             Assert.Equal(509694, Redis.COMMON.Database.SortedSetScore("rank:100002", player.Guid));

@@ -14,7 +14,7 @@ namespace ETHotfix
         public static DData Battle(DData args)
         {
             var battleField = new BaseBattleField { Random = new RandomX(new Random(args.QueryInt("seed"))) };
-            foreach (IDictionary<string, object> value in args.Query<IEnumerable>("units"))
+            foreach (IDictionary<string, object> value in args.Query<IEnumerable>("units") ?? new object[0])
             {
                 var data = new DData(value);
                 var unit = new SubUnit { Id = data.QueryLong("id"), BattleField = battleField, Position = { x = data.QueryFloat("position") } };
@@ -33,7 +33,7 @@ namespace ETHotfix
             foreach (int id in config.RefSkills)
                 caster.SkillComponent.Skills.Add(new SkillData { Unit = caster, Config = SkillConfigCategory.Instance.Get(id), IsMainRefSkill = true });
             var targets = new LongArray();
-            targets.AddRange(args.QueryIntList("targets").Select(id => (long)id));
+            targets.AddRange(args.QueryLongList("targets"));
             ETTask released = battleField.Release(skill, targets, data => data.Merge(args.QueryDData("tree")));
             battleField.SkillRelease.Get(battleField.Trees[0].ReleaseId).Merge(args.QueryDData("release"));
             int frame = 0;

@@ -24,7 +24,7 @@ namespace ETHotfix
         {
             var parts = line.Trim().Split(' ', 2);
             if (parts[0] == "battle")
-                return BattleHelper.Battle(ParseArgs(parts[1]));
+                return BattleHelper.Battle(ParseArgs(parts.Length > 1 ? parts[1] : null));
             var gm = parts[0] == "gm" && parts.Length > 1;
             if (gm)
                 parts = parts[1].Split(' ', 2);

@@ -45,6 +45,8 @@ namespace ETModel
 
         public List<int> QueryIntList(string key) => QueryList(key)?.Select(Convert.ToInt32).ToList();
 
+        public List<long> QueryLongList(string key) => QueryList(key)?.Select(Convert.ToInt64).ToList();
+
         public List<bool> QueryBooleanList(string key) => QueryList(key)?.Select(Convert.ToBoolean).ToList();
 
         public int[] QueryIntArray(string key, bool nullable = true) => QueryIntList(key)?.ToArray() ?? (nullable ? null : new int[0]);

@@ -41,6 +41,11 @@ namespace ETModel
         public long ReleaseId;
         public List<Func<bool, Action.Result>> Nodes = new List<Func<bool, Action.Result>>();
         public int Index;
+
+        /// <summary>
+        /// 当前节点上一次的结果, Progress为进行中
+        /// </summary>
+        public Action.Result Result;
         public bool IsStop;
 
         public void RequestStop() => IsStop = true;

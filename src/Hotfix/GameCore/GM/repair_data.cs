@@ -74,7 +74,7 @@ namespace ETHotfix
                     foreach (var unitId in UnitConfigCategory.Instance.GetAllHero())
                     {
                         var icon = FigureItemConfigCategory.Instance.GetUnitIcon(unitId);
-                        if (icon > 0 && player.HasRecord(RecordType.HeroUnlock))
+                        if (icon > 0 && player.HasRecord(RecordType.HeroUnlock, unitId))
                             player.Profile.SetGotHeadIcon(icon);
                     }
                     break;

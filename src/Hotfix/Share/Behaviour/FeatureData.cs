@@ -51,7 +51,7 @@ namespace ETHotfix
             "HpPercent","AtnPercent","IntPercent","AtkPercent","DefPercent","ResPercent","DefendPercent",
             "Damage","DamageReduce","AtkSpeed" , "ShieldPercent","AtkShieldDamage","AtkArmorDamage","CureTarget"
             ,"DazeDamage","BurnDamage","FrozenDamage","SlowDamage","BleedDamage","Crit",
-            "RealDamage" , "CustomBuff", "LowHpSelfDamage", "LowHpSelfDamage", "LowHpDamage", "HighHpDamage", "LowDistDamage", "HighDistDamage"
+            "RealDamage" , "CustomBuff", "LowHpSelfDamage", "HighHpSelfDamage", "LowHpDamage", "HighHpDamage", "LowDistDamage", "HighDistDamage"
             }, new[] { "自定义","增加生命比例","增加物攻比例" , "增加法攻比例" , "增加攻击比例", "增加物防比例", "增加魔防比例",
             "增加防御比例", "增加伤害比例", "增加伤害减免比例" , "增加攻速比例" ,"护盾百分比加成","攻击护盾增伤"
             ,"攻击装甲增伤","治愈效果增强", "对眩晕单位伤害比例","对灼烧单位伤害比例" , "对冰冻单位伤害比例",

@@ -49,10 +49,9 @@ namespace ETHotfix
         /// </summary>
         public static bool Tick(this ETRuntimeTree self)
         {
-            var result = Action.Result.Success;
-            while (!self.IsStop && (result = self.Nodes[self.Index](false)) != Action.Result.Progress)
+            while (!self.IsStop && (self.Result = self.Nodes[self.Index](false)) != Action.Result.Progress)
             {
-                if (result == Action.Result.Failed || ++self.Index == self.Nodes.Count)
+                if (self.Result == Action.Result.Failed || ++self.Index == self.Nodes.Count)
                 {
                     self.Index = 0;
                     return true;
@@ -60,7 +59,7 @@ namespace ETHotfix
             }
             if (!self.IsStop)
                 return true;
-            if (result == Action.Result.Progress)
+            if (self.Result == Action.Result.Progress)
                 self.Nodes[self.Index](true);
             self.DData.Query<ETTask>("ReleaseTask")?.SetResult();
             self.DData.Remove("ReleaseTask");

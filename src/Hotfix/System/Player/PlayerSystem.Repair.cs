@@ -1,4 +1,3 @@
-using System.Linq;
 using ETModel;
 
 namespace ETHotfix
@@ -18,9 +17,9 @@ namespace ETHotfix
         public static void RemoveRecord(this Player self, int type) => self.Records.Remove(type.ToString());
 
         /// <summary>
-        /// 有该类型的记录(含带子键的)
+        /// 有该类型该子键的记录
         /// </summary>
-        public static bool HasRecord(this Player self, int type) => self.Records.Keys.Any(key => key == type.ToString() || key.StartsWith(type + "_"));
+        public static bool HasRecord(this Player self, int type, int subKey) => self.GetRecord(type, subKey) > 0;
 
         public static void SetUnlock(this Player self, int type, bool value) => self.Unlocks[type.ToString()] = value;
 

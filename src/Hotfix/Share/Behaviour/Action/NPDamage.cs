@@ -205,7 +205,7 @@ namespace ETHotfix
                         break;
                     case SkillSubType.Damage_CostHpPercent:
                         global::Fix64 costDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
-                        global::Fix64 costNum = global::Fix64.Floor(global::Fix64.New(target.LifeComponent.CostHp) / global::Fix64.New(target.MaxHp) * global::Fix64.hundred / CostHpPercent);
+                        global::Fix64 costNum = CostHpPercent <= 0 ? global::Fix64.zero : global::Fix64.Floor(global::Fix64.New(target.LifeComponent.CostHp) / global::Fix64.New(target.MaxHp) * global::Fix64.hundred / CostHpPercent);
                         global::Fix64 costRate = CostHpDamagePercent / global::Fix64.hundred;
                         costDamage = (costNum * costRate + global::Fix64.one) * costDamage;
                         atk = runtimeTree.SubUnit.GetDamage(target.Id, costDamage, isCrit, releaseID, 0, default(global::Fix64));
@@ -357,7 +357,7 @@ namespace ETHotfix
                 realDamage = 1;
             if(NoDead)
             {
-                realDamage = Math.Min(target.LifeComponent.CurHp + target.UnitData.Shield.TotalRemainShield - 1, realDamage);
+                realDamage = Math.Min(target.LifeComponent.CurHp + (target.UnitData.Shield?.TotalRemainShield ?? 0) - 1, realDamage);
             }
             return realDamage;
         }

@@ -347,10 +347,8 @@ namespace ETHotfix
             UseItem(player, 1295, need, "英魂", plan);
              
             if (ens == null)
-            {
                 ens = self.New(RadixHelper.UID(ensId)) as HeroSpiritEns ;
-                ens.IsActive = true;
-            }
+            ens.IsActive = true;
             ens.Star++;
             ens.AfterEnsRefresh();
             if (isNowPlan)

@@ -154,13 +154,18 @@ namespace ETHotfix
                 role.LogError($"DodgeBall 疑似作弊: 积分: {score}|{score2}  实际扣除血量: {hp2}");
                 return ResponseUtil.CommonError("Data_Error");
             }
+            var time = args.QueryFloat("time");
+            if (time < 0)
+            {
+                role.LogError($"DodgeBall 存在负值参数，疑似作弊: time={time}");
+                return ResponseUtil.CommonError("Data_Error");
+            }
             theme.DailyScore += score;
             theme.TotalScore += score;
             if (score > theme.MaxScore)
             {
                 theme.MaxScore = score;
             }
-            var time = args.QueryFloat("time");
             var rankScore = score * 10000 + (9999 - Math.Min(9999, (int)(time * 10)));
             if (rankScore > theme.MaxRankScore)
             {
