@@ -123,10 +123,10 @@ namespace ETHotfix
                 return false;
             DData releaseData = battleField.SkillRelease.Get(releaseID);
             SkillData skillData = releaseData.Query<SkillData>("SkillData");
-            global::Fix64 damageValue = DamagePercent > 0 ? skillData.GetDamage((global::Fix64)DamagePercent) : releaseData.QueryFix64("ReleaseDamage");
+            Fix64 damageValue = DamagePercent > 0 ? skillData.GetDamage((Fix64)DamagePercent) : releaseData.QueryFix64("ReleaseDamage");
             if (damageValue == 0 && DamagePercent == -100)
-                damageValue = (global::Fix64)(-100);
-            global::Fix3 selfPos = runtimeTree.DData.QueryFix3("Position");
+                damageValue = (Fix64)(-100);
+            Fix3 selfPos = runtimeTree.DData.QueryFix3("Position");
             SkillSubType damageType = (SkillSubType)Type;
             long damageReason = DamageKind > 0 ? DamageKind : releaseID;
             SingleComponent<SkillHelper>.Instance.BeforeUnitAttacked(runtimeTree.SubUnit, target);
@@ -134,13 +134,13 @@ namespace ETHotfix
             {
                 //加入固定增伤
                 damageValue += runtimeTree.DData.QueryFix64("FixDamageValue");
-                global::Fix64 extDamage = (global::Fix64)1 + runtimeTree.DData.QueryFix64("ExtDamage");
+                Fix64 extDamage = (Fix64)1 + runtimeTree.DData.QueryFix64("ExtDamage");
                 if (skillData.IsMainSkill || skillData.IsMainRefSkill)
                 {
                     extDamage += runtimeTree.SubUnit.UnitData.GetCustomBuffValue(target, BuffCustomType.Attr_Damage);
                 }
-                global::Fix64 skillDamage = releaseData.QueryFix64("SkillDamage") * extDamage;//加上技能倍率
-                global::Fix64 finalDamage = damageValue * skillDamage;//最终技能的乘区。
+                Fix64 skillDamage = releaseData.QueryFix64("SkillDamage") * extDamage;//加上技能倍率
+                Fix64 finalDamage = damageValue * skillDamage;//最终技能的乘区。
                 if (Type == (int)SkillSubType.Damage_Image || IsAverage)
                 {
                     finalDamage /= m_TargetNum;
@@ -169,20 +169,20 @@ namespace ETHotfix
                 
                 int atk = 0;
                 //击退
-                global::Fix64 hitBackValue = skillData.GetHitBack((global::Fix64)HitBack);
-                global::Fix64 rangeHitBack = skillData.GetHitBack((global::Fix64)AreaHitBack);
-                if (hitBackValue == global::Fix64.zero)
+                Fix64 hitBackValue = skillData.GetHitBack((Fix64)HitBack);
+                Fix64 rangeHitBack = skillData.GetHitBack((Fix64)AreaHitBack);
+                if (hitBackValue == Fix64.zero)
                 {
                     hitBackValue = runtimeTree.SkillConfig.HitBackDist;
                 }
-                if (rangeHitBack == global::Fix64.zero)
+                if (rangeHitBack == Fix64.zero)
                 {
-                    rangeHitBack = runtimeTree.SkillConfig.SkillType == SkillType.Shoot ? runtimeTree.SkillConfig.RangeHitBack : global::Fix64.zero;
+                    rangeHitBack = runtimeTree.SkillConfig.SkillType == SkillType.Shoot ? runtimeTree.SkillConfig.RangeHitBack : Fix64.zero;
                 }
                 hitBackValue = skillData.Unit.UnitData.GetHitBackValue(hitBackValue);
                 rangeHitBack = skillData.Unit.UnitData.GetHitBackValue(rangeHitBack);
 
-                global::Fix64 damageRate = finalDamage / global::Fix64.hundred;
+                Fix64 damageRate = finalDamage / Fix64.hundred;
                 switch (damageType)
                 {
                     case SkillSubType.Damage_HpPercent:
@@ -204,18 +204,18 @@ namespace ETHotfix
                         atk = (target.LifeComponent.CostHp * damageRate).int_value;
                         break;
                     case SkillSubType.Damage_CostHpPercent:
-                        global::Fix64 costDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
-                        global::Fix64 costNum = CostHpPercent <= 0 ? global::Fix64.zero : global::Fix64.Floor(global::Fix64.New(target.LifeComponent.CostHp) / global::Fix64.New(target.MaxHp) * global::Fix64.hundred / CostHpPercent);
-                        global::Fix64 costRate = CostHpDamagePercent / global::Fix64.hundred;
-                        costDamage = (costNum * costRate + global::Fix64.one) * costDamage;
-                        atk = runtimeTree.SubUnit.GetDamage(target.Id, costDamage, isCrit, releaseID, 0, default(global::Fix64));
+                        Fix64 costDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
+                        Fix64 costNum = CostHpPercent <= 0 ? Fix64.zero : Fix64.Floor(Fix64.New(target.LifeComponent.CostHp) / Fix64.New(target.MaxHp) * Fix64.hundred / CostHpPercent);
+                        Fix64 costRate = CostHpDamagePercent / Fix64.hundred;
+                        costDamage = (costNum * costRate + Fix64.one) * costDamage;
+                        atk = runtimeTree.SubUnit.GetDamage(target.Id, costDamage, isCrit, releaseID, 0, default(Fix64));
                         break;
                     case SkillSubType.Damage_Cure:
                         atk = (releaseData.QueryInt("CauseCure", 0) * damageRate).int_value;
                         break;
                     case SkillSubType.Damage_IgnoreDef:
-                        global::Fix64 ignoreDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
-                        global::Fix64 ignoreRate = TypeValue <= 0 || TypeValue >= 100 ? global::Fix64.zero : (global::Fix64.hundred - TypeValue) / global::Fix64.hundred;
+                        Fix64 ignoreDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
+                        Fix64 ignoreRate = TypeValue <= 0 || TypeValue >= 100 ? Fix64.zero : (Fix64.hundred - TypeValue) / Fix64.hundred;
                         atk = runtimeTree.SubUnit.GetDamage(target.Id, ignoreDamage, isCrit, releaseID, 1, ignoreRate);
                         break;
                     case SkillSubType.Damage_Behead:
@@ -223,55 +223,55 @@ namespace ETHotfix
                         damageReason = 502;
                         break;
                     default:
-                        global::Fix64 normalDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
-                        atk = damageUnit.GetDamage(target.Id, normalDamage, isCrit, releaseID, 0, default(global::Fix64));
+                        Fix64 normalDamage = damageRate * SingleComponent<SkillHelper>.Instance.GetExtDamage(skillData, target, releaseID);
+                        atk = damageUnit.GetDamage(target.Id, normalDamage, isCrit, releaseID, 0, default(Fix64));
                         break;
                 }
 
                 //最后计算伤害加深
-                global::Fix64 bonus = global::Fix64.zero;
+                Fix64 bonus = Fix64.zero;
                 if(LostDamage > 0)
                 {
-                    global::Fix64 percent = global::Fix64.one;
+                    Fix64 percent = Fix64.one;
                     if(LostDamageLimit>0)
                     {
-                        percent = LostDamageLimit / global::Fix64.hundred;
+                        percent = LostDamageLimit / Fix64.hundred;
                         if(DeepDamage <= 0 && target.HpPercent <= percent)
                         {
-                            bonus += DeepDamageValue / global::Fix64.hundred;
+                            bonus += DeepDamageValue / Fix64.hundred;
                         }
                     }
                     percent -= target.HpPercent;
-                    global::Fix64 lostNum = percent <= 0 ? global::Fix64.zero : global::Fix64.Floor(percent / (global::Fix64.New(LostDamage) / global::Fix64.hundred));
+                    Fix64 lostNum = percent <= 0 ? Fix64.zero : Fix64.Floor(percent / (Fix64.New(LostDamage) / Fix64.hundred));
                     if (lostNum > 0)
                     {
-                        global::Fix64 lostAdd = lostNum * global::Fix64.New(LostDamageValue);
-                        bonus += lostAdd / global::Fix64.hundred;
+                        Fix64 lostAdd = lostNum * Fix64.New(LostDamageValue);
+                        bonus += lostAdd / Fix64.hundred;
                     }
                     if(bonus>0)
                     {
                         if(DeepDamage <= 0 || LostDamageLimit <= 0)
                         {
-                            atk = (atk * (global::Fix64.one + bonus)).int_value;
-                            bonus = global::Fix64.zero;
+                            atk = (atk * (Fix64.one + bonus)).int_value;
+                            bonus = Fix64.zero;
                         }
                     }
                 }
-                if(DeepDamage > 0 && target.HpPercent <= (DeepDamage / global::Fix64.hundred))
+                if(DeepDamage > 0 && target.HpPercent <= (DeepDamage / Fix64.hundred))
                 {
-                    bonus += DeepDamageValue / global::Fix64.hundred;
+                    bonus += DeepDamageValue / Fix64.hundred;
                 }
                 if(bonus>0)
                 {
-                    atk = (atk * (global::Fix64.one + bonus)).int_value;
+                    atk = (atk * (Fix64.one + bonus)).int_value;
                 }
-                if (HighDamage > 0 && target.HpPercent >= (HighDamage / global::Fix64.hundred))
+                if (HighDamage > 0 && target.HpPercent >= (HighDamage / Fix64.hundred))
                 {
-                    atk = (atk * (global::Fix64.one + (HighDamageValue / global::Fix64.hundred))).int_value;
+                    atk = (atk * (Fix64.one + (HighDamageValue / Fix64.hundred))).int_value;
                 }
                 if (ExistShieldDamage > 0 && target.UnitData?.Shield != null && target.UnitData.Shield.TotalRemainShield > 0)
                 {
-                    atk = (atk * (global::Fix64.one + (ExistShieldDamage / global::Fix64.hundred))).int_value;
+                    atk = (atk * (Fix64.one + (ExistShieldDamage / Fix64.hundred))).int_value;
                 }
                 atk = CheckDamage(battleField, releaseData, atk, target);
                 int realDamage = target.Damage(atk, isCrit, runtimeTree.SubUnit.Id, damageReason);
@@ -284,7 +284,7 @@ namespace ETHotfix
                 {
                     target.MoveComponent?.PlayHitBack(hitBackValue, runtimeTree.SubUnit.Position.x <= target.Position.x ? 1 : -1, runtimeTree.SubUnit.Id);
                 }
-                else if (rangeHitBack > global::Fix64.zero)
+                else if (rangeHitBack > Fix64.zero)
                 {
                     target.MoveComponent?.PlayHitBack(rangeHitBack, selfPos, runtimeTree.SubUnit.Id);
                 }
@@ -294,15 +294,15 @@ namespace ETHotfix
             {
                 //无伤害
                 //击退
-                global::Fix64 hitBackValue = skillData.GetHitBack((global::Fix64)HitBack);
-                global::Fix64 rangeHitBack = skillData.GetHitBack((global::Fix64)AreaHitBack);
-                if (hitBackValue == global::Fix64.zero)
+                Fix64 hitBackValue = skillData.GetHitBack((Fix64)HitBack);
+                Fix64 rangeHitBack = skillData.GetHitBack((Fix64)AreaHitBack);
+                if (hitBackValue == Fix64.zero)
                 {
                     hitBackValue = runtimeTree.SkillConfig.HitBackDist;
                 }
-                if (rangeHitBack == global::Fix64.zero)
+                if (rangeHitBack == Fix64.zero)
                 {
-                    rangeHitBack = runtimeTree.SkillConfig.SkillType == SkillType.Shoot ? runtimeTree.SkillConfig.RangeHitBack : global::Fix64.zero;
+                    rangeHitBack = runtimeTree.SkillConfig.SkillType == SkillType.Shoot ? runtimeTree.SkillConfig.RangeHitBack : Fix64.zero;
                 }
                 hitBackValue = skillData.Unit.UnitData.GetHitBackValue(hitBackValue);
                 rangeHitBack = skillData.Unit.UnitData.GetHitBackValue(rangeHitBack);
@@ -310,7 +310,7 @@ namespace ETHotfix
                 {
                     target.MoveComponent?.PlayHitBack(hitBackValue, runtimeTree.SubUnit.Position.x <= target.Position.x ? 1 : -1, runtimeTree.SubUnit.Id);
                 }
-                else if (rangeHitBack > global::Fix64.zero)
+                else if (rangeHitBack > Fix64.zero)
                 {
                     target.MoveComponent?.PlayHitBack(rangeHitBack, selfPos, runtimeTree.SubUnit.Id);
                 }
@@ -345,11 +345,11 @@ namespace ETHotfix
                 int limitValue = realDamage;
                 if (DamageLimit > 0)
                 {
-                    limitValue = (unit.UnitData.BaseAttack * DamageLimit / global::Fix64.hundred).int_value;
+                    limitValue = (unit.UnitData.BaseAttack * DamageLimit / Fix64.hundred).int_value;
                 }
                 if (HpDamageLimit > 0)
                 {
-                    limitValue = (unit.MaxHp * HpDamageLimit / global::Fix64.hundred).int_value;
+                    limitValue = (unit.MaxHp * HpDamageLimit / Fix64.hundred).int_value;
                 }
                 realDamage = Math.Min(limitValue, realDamage);
             }

@@ -9,7 +9,7 @@ namespace ETHotfix
     {
         #region 雪夜许愿
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_WISH_SELECT(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_WISH_SELECT(this ThemeComponent self, Role role, DData args)
         {
             int itemNo = args.QueryInt("item");
             var theme = role
@@ -56,7 +56,7 @@ namespace ETHotfix
 
         #region 除妖
         #region 新手
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_DODGEBALL_START(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_DODGEBALL_START(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<DodgeBall>(args.QueryInt("id"));
@@ -81,7 +81,7 @@ namespace ETHotfix
         }
 
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_DODGEBALL_BALANCE(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_DODGEBALL_BALANCE(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<DodgeBall>(args.QueryInt("id"));
@@ -177,7 +177,7 @@ namespace ETHotfix
             return ResponseUtil.Success;
         }
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_DODGEBALL_BUY(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_DODGEBALL_BUY(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<DodgeBall>(args.QueryInt("id"));
@@ -197,7 +197,7 @@ namespace ETHotfix
 
         #region 雪夜抽奖
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_DRAW(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_DRAW(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<IceSnowDraw>(args.QueryInt("id"));
@@ -219,7 +219,7 @@ namespace ETHotfix
             return err2.Item1;
         }
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_DRAW_CHANGE(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_DRAW_CHANGE(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<IceSnowDraw>(args.QueryInt("id"));
@@ -238,7 +238,7 @@ namespace ETHotfix
         #endregion
 
         #region 雪夜小屋
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_HOUSE_REFRESH(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_HOUSE_REFRESH(this ThemeComponent self, Role role, DData args)
         {
             int taskNo = args.QueryInt("task");
             var theme = role.GetTheme<IceSnowHouse>(args.QueryInt("id"));
@@ -253,7 +253,7 @@ namespace ETHotfix
             return ResponseUtil.Success;
         }
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_HOUSE_BOX(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_HOUSE_BOX(this ThemeComponent self, Role role, DData args)
         {
             var theme = role.GetTheme<IceSnowHouse>(args.QueryInt("id"));
             var err = CheckIceSnowHouseReceive(SingleComponent<ThemeComponent>.Instance, role, theme);
@@ -271,7 +271,7 @@ namespace ETHotfix
         #endregion
 
         #region 雪夜VIP
-        public static async ETModel.ETTask<ETModel.DData> CMD_ICESNOW_VIP_REC(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_ICESNOW_VIP_REC(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<IceSnowVip>(args.QueryInt("id"));
@@ -350,7 +350,7 @@ namespace ETHotfix
 
         #region 舞狮寻春
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_VIP_REC(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_VIP_REC(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<SpringOutingVip>(args.QueryInt("id"));
@@ -369,7 +369,7 @@ namespace ETHotfix
             return ResponseUtil.Success;
         }
         #region 奇妙宝箱
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_DRAW(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_DRAW(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<SpringOutingDraw>(args.QueryInt("id"));
@@ -442,7 +442,7 @@ namespace ETHotfix
             return (extraRewards, true);
         }
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_DRAW_CHANGE(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_DRAW_CHANGE(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<SpringOutingDraw>(args.QueryInt("id"));
@@ -462,7 +462,7 @@ namespace ETHotfix
 
         #region 新愿想号
         //新愿想号 挑选奖励
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_WISH_SELECT(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_WISH_SELECT(this ThemeComponent self, Role role, DData args)
         {
             int itemNo = args.QueryInt("item");
             var theme = role.GetTheme<SpringOutingWish>(args.QueryInt("id"));
@@ -490,7 +490,7 @@ namespace ETHotfix
 
         #region 纸鸢回忆录
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_PAPERKITE_START(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_PAPERKITE_START(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<PaperKite>(args.QueryInt("id"));
@@ -512,7 +512,7 @@ namespace ETHotfix
             return ResponseUtil.Success;
         }
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_PAPERKITE_BALANCE(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_PAPERKITE_BALANCE(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<PaperKite>(args.QueryInt("id"));
@@ -637,7 +637,7 @@ namespace ETHotfix
             return ResponseUtil.Success;
         }
 
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_PAPERKITE_BUY(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_PAPERKITE_BUY(this ThemeComponent self, Role role, DData args)
         {
             var theme = role
                 .GetTheme<PaperKite>(args.QueryInt("id"));
@@ -657,7 +657,7 @@ namespace ETHotfix
         /// <summary>
         /// 自动参赛: 后端随机生成积分, 不走校验
         /// </summary>
-        public static async ETModel.ETTask<ETModel.DData> CMD_SPRINGOUTING_PAPERKITE_AUTO(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_SPRINGOUTING_PAPERKITE_AUTO(this ThemeComponent self, Role role, DData args)
         {
             var theme = role.GetTheme<PaperKite>(args.QueryInt("id"));
 
@@ -707,7 +707,7 @@ namespace ETHotfix
         /// <summary>
         /// 抽取
         /// </summary>
-        public static async ETModel.ETTask<ETModel.DData> CMD_MARKET_DRAW(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_MARKET_DRAW(this ThemeComponent self, Role role, DData args)
         {
             var theme = role.GetTheme<MarketDraw>(args.QueryInt("id"));
             int num = args.QueryInt("num");
@@ -781,7 +781,7 @@ namespace ETHotfix
         /// <summary>
         /// 切换代币
         /// </summary>
-        public static async ETModel.ETTask<ETModel.DData> CMD_MARKET_CHANGETOKEN(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_MARKET_CHANGETOKEN(this ThemeComponent self, Role role, DData args)
         {
             var theme = role.GetTheme<MarketDraw>(args.QueryInt("id"));
             int itemNo = args.QueryInt("item");
@@ -796,7 +796,7 @@ namespace ETHotfix
         /// <summary>
         /// 兑换
         /// </summary>
-        public static async ETModel.ETTask<ETModel.DData> CMD_MARKET_EXCHANGE(this ThemeComponent self, Role role, DData args)
+        public static async ETTask<DData> CMD_MARKET_EXCHANGE(this ThemeComponent self, Role role, DData args)
         {
             var theme = role.GetTheme<MarketDraw>(args.QueryInt("id"));
             var no = args.QueryInt("no");
