@@ -37,7 +37,7 @@ namespace ETHotfix
                 case "ark":
                     foreach (var hero in player.Role.Teams.Values)
                     {
-                        ((TeamEns)hero).Shape = 100;
+                        hero.Shape = 100;
                     }
                     player.Profile.ArtisanLevel = 1;
                     player.Profile.SkillSlotsData = new DData();
@@ -80,7 +80,7 @@ namespace ETHotfix
                     break;
                 case "lode":
                     foreach (var item in player.Lodes.Values)
-                        ((LodeEns)item).Clear();
+                        item.Clear();
                     break;
                 case "thrones":
                     player.Thrones.Clear();
@@ -254,7 +254,7 @@ namespace ETHotfix
                     player.FishingInfo.Clear();
                     player.Fishs.Clear();
                     player.FishingInfo.FreeBait = 0;
-                    player.FishingInfo.BalanceTime = (long)DateMgr.Game.GetDayStartTime();
+                    player.FishingInfo.BalanceTime = DateMgr.Game.GetDayStartTime();
                     foreach (var item in FishConfigCategory.Instance.Values)
                         player.SetRecord(RecordType.FishReward, item.Id, false);
                     player.Role.CultivateData.RefreshFishRodAttr();
@@ -292,7 +292,7 @@ namespace ETHotfix
                     break;
                 case "herospirit":
                     {
-                        var shop = player.Shops.Get(ShopType.HeroSpirit); ;
+                        var shop = player.Shops.Get(ShopType.HeroSpirit);
                         if (shop != null)
                             shop.RefreshShopGood();
                         player.HeroSpiritInfo.ResetTime = 0;
@@ -310,7 +310,7 @@ namespace ETHotfix
                         var datas = HeroSpiritConfigCategory.Instance.GetAll();
                         for (int i = 0; i < datas.Length; i++)
                         {
-                            var now = datas[i] as HeroSpiritConfig;
+                            var now = datas[i];
                             if (now.Disable)
                                 continue;
                             var ensId = HeroSpiritEns.GetEnsId(plan, now.Id);
@@ -318,7 +318,7 @@ namespace ETHotfix
                             int temp = 0;
                             if (old == null)
                             {
-                                old = c.New(RadixHelper.UID(ensId)) as HeroSpiritEns;
+                                old = c.New(RadixHelper.UID(ensId));
                             }
                             if (now.IsSkill())
                             {
@@ -354,7 +354,7 @@ namespace ETHotfix
                         HashSet<int> danIds = new HashSet<int>();
                         for (int i = 0; i < datas.Length; i++)
                         {
-                            var now = datas[i] as HeroSpiritConfig;
+                            var now = datas[i];
                             if (!now.IsSkill() && !now.Disable)
                             {
                                 //给这些丹药
@@ -436,8 +436,6 @@ namespace ETHotfix
 
         public override ETTask<DData> ProcessDist(DData args)
         {
-            string module = args.QueryString("module");
-
             return base.ProcessDist(args);
         }
 

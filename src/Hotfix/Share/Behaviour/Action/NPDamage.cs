@@ -91,7 +91,7 @@ namespace ETHotfix
 
         public override async ETTask<bool> DoArray(BaseBattleField battleField, long releaseID, LongArray targets)
         {
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = OwnerRuntimeTree;
             m_TargetNum = 1;
             if (!runtimeTree.DData.QueryBoolean("ImpactTarget", false))
             {
@@ -118,7 +118,7 @@ namespace ETHotfix
         {
             if (target == null || target.IsDie)
                 return true;
-            ETRuntimeTree runtimeTree = OwnerRuntimeTree as ETRuntimeTree;
+            ETRuntimeTree runtimeTree = OwnerRuntimeTree;
             if (UnAvailable)
                 return false;
             DData releaseData = battleField.SkillRelease.Get(releaseID);

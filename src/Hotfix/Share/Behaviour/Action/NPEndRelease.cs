@@ -13,7 +13,7 @@ namespace ETHotfix
 
         public override Func<bool, Action.Result> GetFunc2ToBeDone()
         {
-            Func2 = new Func<bool, Action.Result>(OnFunc2);
+            Func2 = OnFunc2;
             return Func2;
         }
 
@@ -23,9 +23,9 @@ namespace ETHotfix
                 return Action.Result.Success;
             if (UnAvailable)
                 return SetResult(Action.Result.Failed);
-            ETRuntimeTree treeTree = OwnerRuntimeTree as ETRuntimeTree;
-            BaseBattleField battleField = treeTree.BattleField;
-            var releaseId =treeTree.ReleaseId;
+            ETRuntimeTree runtimeTree = OwnerRuntimeTree;
+            BaseBattleField battleField = runtimeTree.BattleField;
+            var releaseId = runtimeTree.ReleaseId;
             DData releaseData = battleField.SkillRelease.Get(releaseId);
             if (releaseData.QueryBoolean("IsEnd", false))
                 return Action.Result.Success;

@@ -9,7 +9,7 @@ namespace ETHotfix
     {
         public override Func<bool, Action.Result> GetFunc2ToBeDone()
         {
-            Func2 = new Func<bool, Action.Result>(OnFunc2);
+            Func2 = OnFunc2;
             return Func2;
         }
 
@@ -35,7 +35,7 @@ namespace ETHotfix
         {
             if (RuntimeTree.DData.ContainsKey("ReleaseTask"))
             {
-                (OwnerRuntimeTree as ETRuntimeTree).DData.SetBoolean("AutoDispose", true);
+                OwnerRuntimeTree.DData.SetBoolean("AutoDispose", true);
                 ETTask task = RuntimeTree.DData.Query<ETTask>("ReleaseTask");
                 RuntimeTree.DData.Remove("ReleaseTask");
                 if (task == null)

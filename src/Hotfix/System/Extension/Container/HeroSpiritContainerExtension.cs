@@ -128,7 +128,7 @@ namespace ETHotfix
                 var ensId = HeroSpiritEns.GetEnsId(plan, configId);
                 var ens = self.Get(ensId);
                 if (ens == null)
-                    ens = self.New(RadixHelper.UID(ensId)) as HeroSpiritEns;
+                    ens = self.New(RadixHelper.UID(ensId));
                 if (!ens.IsActive)
                 {
                     ens.IsActive = true;
@@ -148,7 +148,7 @@ namespace ETHotfix
 
         static string TryBuyShop(Player player, int[] needs)
         {
-            var playerShop = player.Shops.Get((int) ShopType.HeroSpirit);
+            var playerShop = player.Shops.Get(ShopType.HeroSpirit);
             if (playerShop == null)
                 return "Data_Error";
             for (var i = 0; i < needs.Length; i++)
@@ -159,13 +159,13 @@ namespace ETHotfix
                     //尝试消费商店道具
                     foreach (var pair in playerShop.ShopItems)
                     {
-                        if (Convert.ToInt32((pair.Value as DData).QueryInt(ShopKey.Item, 0)) != need)
+                        if ((pair.Value as DData).QueryInt(ShopKey.Item, 0) != need)
                             continue;
                         var id = (int) RadixHelper.UID(pair.Key);
                         var goodsConfig = playerShop.GetGoodsConfig(id);
                         if (goodsConfig == null || goodsConfig.Limit > 0 && playerShop.IsSellout(id))
                             break; 
-                        var error = ShopComponentSystem.BuyItem(SingleComponent<ShopComponent>.Instance, player.Role, (int) ShopType.HeroSpirit, id, need);
+                        var error = ShopComponentSystem.BuyItem(SingleComponent<ShopComponent>.Instance, player.Role, ShopType.HeroSpirit, id, need);
                         if (string.IsNullOrEmpty(error))
                             break;
                         return error;
@@ -218,7 +218,7 @@ namespace ETHotfix
              
             //英魂解锁   
             if (ens == null)
-                ens = self.New(RadixHelper.UID(ensId)) as HeroSpiritEns;
+                ens = self.New(RadixHelper.UID(ensId));
             ens.IsActive = true;
             ens.AfterEnsRefresh();
             if (isNowPlan)
@@ -312,7 +312,7 @@ namespace ETHotfix
             var ensId = HeroSpiritEns.GetEnsId(plan, configId);
             var ens = self.Get(ensId);
             if (ens == null)
-                ens = self.New(RadixHelper.UID(ensId)) as HeroSpiritEns; 
+                ens = self.New(RadixHelper.UID(ensId));
             ens.IsWish = !ens.IsWish;
             return ResponseUtil.Success;
         }
@@ -347,7 +347,7 @@ namespace ETHotfix
             UseItem(player, 1295, need, "英魂", plan);
              
             if (ens == null)
-                ens = self.New(RadixHelper.UID(ensId)) as HeroSpiritEns ;
+                ens = self.New(RadixHelper.UID(ensId));
             ens.IsActive = true;
             ens.Star++;
             ens.AfterEnsRefresh();
@@ -532,9 +532,8 @@ namespace ETHotfix
             if (costEnough)
             {
                 //清除各方案记录
-                foreach (var config in HeroSpiritConfigCategory.Instance.GetAll())
+                foreach (var heroConfig in HeroSpiritConfigCategory.Instance.GetAll())
                 {
-                    var heroConfig = config as HeroSpiritConfig;
                     var ensId = HeroSpiritEns.GetEnsId(plan, heroConfig.Id);
                     var ens = self.Get(ensId);
                     if (ens != null && ens.IsActive)
@@ -731,9 +730,8 @@ namespace ETHotfix
             
             //返还此方案中的所有道具
             var resetNums = 0;
-            foreach (var config in HeroSpiritConfigCategory.Instance.GetAll())
+            foreach (var heroConfig in HeroSpiritConfigCategory.Instance.GetAll())
             {
-                var heroConfig = config as HeroSpiritConfig;
                 var ensId = HeroSpiritEns.GetEnsId(plan, heroConfig.Id);
                 var ens = self.Get(ensId);
                 if (ens != null && ens.IsActive)

@@ -211,7 +211,7 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(err);
             }
-            var err2 = self.DoIceSnowDraw(role, theme, num, theme.DrawPool); ;
+            var err2 = self.DoIceSnowDraw(role, theme, num, theme.DrawPool);
             if (!err2.Item2)
             {
                 return ResponseUtil.CommonError("Data_Error");
@@ -383,7 +383,7 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(err);
             }
-            var err2 = self.DoSpringOutingDraw(role, theme, num, theme.DrawPool); ;
+            var err2 = self.DoSpringOutingDraw(role, theme, num, theme.DrawPool);
             if (!err2.Item2)
             {
                 return ResponseUtil.CommonError("Data_Error");
