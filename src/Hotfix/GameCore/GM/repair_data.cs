@@ -91,12 +91,12 @@ namespace ETHotfix
                 case "powerchip":
                     player.PowerChip.Clear();
                     player.Role.CultivateData.RefreshEngineAttr();
-                    player.AddExtraMessage(11, MessageArg.MessPowerChip);
+                    player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessPowerChip);
                     break;
                 case "zodiac":
                     player.Zodiac.Clear();
                     player.Role.CultivateData.RefreshZodiacAttr();
-                    player.AddExtraMessage(11, MessageArg.MessZodiac);
+                    player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessZodiac);
                     break;
                 case "heropicture":
                     foreach (var hero in UnitConfigCategory.Instance.GetAllHero())
@@ -106,20 +106,20 @@ namespace ETHotfix
                         player.SetRecord(subType, hero, 0);
                     }
                     player.Role.CultivateData.RefreshPictureAttr();
-                    player.AddExtraMessage(11, MessageArg.MessHeroPicture);
+                    player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessHeroPicture);
                     break;
                 case "originaltar":
                     player.Role.OriginAltarInfo.Clear();
                     player.Role.CultivateData.RefreshOriginAltarAttr();
                     var nodeKey = OriginAltarMapConfigCategory.Instance.GetMapNodeKey(1, 11);
                     player.Role.OriginAltarInfo.SetNode(nodeKey);
-                    player.AddExtraMessage(11, MessageArg.MessOriginAltar);
+                    player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessOriginAltar);
                     break;
                 case "refreshengine":
                     player.Profile.ResetEngineCrystal(EngineLevelConfigCategory.Instance.MaxId);
                     player.Profile.EngineLevel = 0;
                     player.Role.CultivateData.RefreshEngineAttr();
-                    player.AddExtraMessage(11, MessageArg.MessPowerChip);
+                    player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessPowerChip);
                     break;
                 case "exercise":
                     foreach (var item in ExerciseRewardConfigCategory.Instance.Values)
@@ -167,13 +167,13 @@ namespace ETHotfix
                     break;
                 case "areatrain":
                     await PlayServiceSystem.ResetAsync(SingleComponent<PlayServiceComponent>.Instance, AreaTrainConfig.AreaTrainService);
-                    return await SingleComponent<DebugComponent>.Instance.SendArea(11, "repair_data", args);
+                    return await SingleComponent<DebugComponent>.Instance.SendArea(AreaTrainConfig.AreaTrainService, "repair_data", args);
                 case "areatrainrole":
                     player.CastleTrainCampInfo.Clear();
                     break;
                 case "areagodfall":
                     await PlayServiceSystem.ResetAsync(SingleComponent<PlayServiceComponent>.Instance, AreaGodFallConfig.AreaGodFallService);
-                    return await SingleComponent<DebugComponent>.Instance.SendArea(51, "repair_data", args);
+                    return await SingleComponent<DebugComponent>.Instance.SendArea(AreaGodFallConfig.AreaGodFallService, "repair_data", args);
                 case "areagodfallrole":
                     player.Role.GodFallInfo.Clear();
                     break;
@@ -345,7 +345,7 @@ namespace ETHotfix
                             old.AfterEnsRefresh(null, true);
                         }
                         player.Role.CultivateData.RefreshHeroSpirit();
-                        player.AddExtraMessage(11, MessageArg.MessHeroSpirit);
+                        player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessHeroSpirit);
                     }
                     break;
                 case "herospiritfullitem":
@@ -404,7 +404,7 @@ namespace ETHotfix
 
             player.Role.CultivateData.RefreshCollectAttr();
             player.Role.CultivateData.RefreshCollectValueAttr();
-            player.AddExtraMessage(11, MessageArg.MessCollectInfo);
+            player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessCollectInfo);
         }
 
         private void ClearAdventure(Player player)
@@ -414,7 +414,7 @@ namespace ETHotfix
             player.Role.GetActivity(ActivityType.Adventure).Clear();
 
             player.Role.CultivateData.RefreshVIPAttr();
-            player.AddExtraMessage(11, MessageArg.MessVipInfo);
+            player.AddExtraMessage((int)MessageType.RefreshCultivateData, MessageArg.MessVipInfo);
         }
 
         private void ReCalcPlayerAttrs(Player player)

@@ -27,8 +27,8 @@ namespace ETHotfix
                 if (num > 0)
                 {
                     if (isNowPlan)
-                        player.GiveBonus(1295, num, "英魂重置");
-                    items[1295] = num;
+                        player.GiveBonus(ItemFixedId.SkillPoint, num, "英魂重置");
+                    items[ItemFixedId.SkillPoint] = num;
                 }
             }
             else
@@ -340,11 +340,11 @@ namespace ETHotfix
             var star = ens?.Star ?? 0;
             var skillConfig = HeroSpiritSkillConfigCategory.Instance.Get(config.Chapter);
             var need = skillConfig != null && skillConfig.Needs.Length > star ? skillConfig.Needs[star] : 0;
-            var remain = info.GetPlanItemRemain(plan, 1295);
+            var remain = info.GetPlanItemRemain(plan, ItemFixedId.SkillPoint);
             if (need > remain)
                 return ResponseUtil.CommonError("HeroSpirit_Awake_NoEnoughItem");
             
-            UseItem(player, 1295, need, "英魂", plan);
+            UseItem(player, ItemFixedId.SkillPoint, need, "英魂", plan);
              
             if (ens == null)
                 ens = self.New(RadixHelper.UID(ensId));
@@ -472,7 +472,7 @@ namespace ETHotfix
                 player.SetRecord(historyKey, guaranteeTime);
             
             var coin = CommonConfig.HeroSpiritBoxItem[type - 1] * num; //英魂值
-            player.GiveBonus(1294, coin, "英魂招募", 1);
+            player.GiveBonus(ItemFixedId.HeroSpiritCoin, coin, "英魂招募", 1);
             player.Role.AddTaskRecord((int) TaskType.HeroSpiritDraw, num);
             return new DData
             {

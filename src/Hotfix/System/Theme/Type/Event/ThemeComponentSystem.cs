@@ -109,7 +109,7 @@ namespace ETHotfix
             var std = CommonConfig.DodgeBallStdData;
             var score = args.QueryInt("score");
             var hp = (int)(std[0] * unitData[0]);
-            if (role.GetThemeByType(117)?.IsVip ?? false)
+            if (role.GetThemeByType(ThemeType.IceSnowVip)?.IsVip ?? false)
             {
                 hp++;
             }
@@ -262,7 +262,7 @@ namespace ETHotfix
                 return ResponseUtil.CommonError(err);
             }
             var config = theme.GetConfig();
-            role.GiveBonus(1002, theme.Diamond, config.Name);
+            role.GiveBonus(ItemFixedId.Diamond, theme.Diamond, config.Name);
             theme.ProgValue += 1;
             theme.Diamond = 0;
             return ResponseUtil.Success;
@@ -542,7 +542,7 @@ namespace ETHotfix
             }
             clientShield = Math.Min(clientShield, 10);
             var hp = 3 + clientShield;
-            if (role.GetThemeByType(140)?.IsVip ?? false)
+            if (role.GetThemeByType(ThemeType.SpringOutingVip)?.IsVip ?? false)
             {
                 hp++;
             }
