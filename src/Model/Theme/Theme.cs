@@ -136,7 +136,7 @@ namespace ETModel
             return (taskNo, tasks[RandomX.I.Next(tasks.Length)].No);
         }
 
-        public void ClearDiamondTasskProg(int taskNo) => DiamondTaskProgs.Remove(taskNo.ToString());
+        public void ClearDiamondTaskProg(int taskNo) => DiamondTaskProgs.Remove(taskNo.ToString());
 
         /// <summary>
         /// 任务行Args: ProgType 进度类型, Need 目标, Diamond 完成得钻石

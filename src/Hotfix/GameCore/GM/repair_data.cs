@@ -206,12 +206,12 @@ namespace ETHotfix
                         foreach (var item in list)
                             player.RemoveSpecialUnit(item.IID, "家园守卫");
                     }
-                    foreach (var old in HomeGuardHeroConfigCategory.Instance.Values)
+                    foreach (var heroConfig in HomeGuardHeroConfigCategory.Instance.Values)
                     {
-                        if (old.IsStar)
+                        if (heroConfig.IsStar)
                         {
                             long ensId = 0;
-                            player.AddSpecialUnit(ref ensId, old.Unit, "家园守卫", (int)UnitEnsType.HomeGuard, 1, 3);
+                            player.AddSpecialUnit(ref ensId, heroConfig.Unit, "家园守卫", (int)UnitEnsType.HomeGuard, 1, 3);
                             var unit = player.GetUnit(ensId);
                             if (unit != null && unit.Type == (int)UnitEnsType.HomeGuard)
                                 unit.Level = 1;
@@ -288,7 +288,7 @@ namespace ETHotfix
                     break;
                 case "collectionstele":
                     player.CollectionStele.Clear();
-                    player.Role.CultivateData.RefresshCollectSteleAttr();
+                    player.Role.CultivateData.RefreshCollectSteleAttr();
                     break;
                 case "herospirit":
                     {
@@ -315,29 +315,29 @@ namespace ETHotfix
                                 continue;
                             var ensId = HeroSpiritEns.GetEnsId(plan, now.Id);
                             var old = c.Get(ensId);
-                            int temp = 0;
+                            int useNum = 0;
                             if (old == null)
                             {
                                 old = c.New(RadixHelper.UID(ensId));
                             }
                             if (now.IsSkill())
                             {
-                                var arg = HeroSpiritSkillConfigCategory.Instance.Get(now.Chapter);
+                                var skillConfig = HeroSpiritSkillConfigCategory.Instance.Get(now.Chapter);
                                 for (int k = old.Star; k < now.Star; k++)
                                 {
-                                    var cost = arg != null && arg.Needs.Length > k ? arg.Needs[k] : 0;
-                                    temp += cost;
+                                    var cost = skillConfig != null && skillConfig.Needs.Length > k ? skillConfig.Needs[k] : 0;
+                                    useNum += cost;
                                 }
-                                player.HeroSpiritInfo.AddPlanItemUse(plan, ItemFixedId.SkillPoint, temp);
+                                player.HeroSpiritInfo.AddPlanItemUse(plan, ItemFixedId.SkillPoint, useNum);
                             }
                             else
                             {
-                                temp = now.Star - old.Star;
+                                useNum = now.Star - old.Star;
                                 if (!old.IsActive)
-                                    temp++;
+                                    useNum++;
                                 for (int k = 0; k < now.Needs.Length; k++)
                                 {
-                                    player.HeroSpiritInfo.AddPlanItemUse(plan, now.Needs[k], temp);
+                                    player.HeroSpiritInfo.AddPlanItemUse(plan, now.Needs[k], useNum);
                                 }
                             }
                             old.IsActive = true;
@@ -364,10 +364,10 @@ namespace ETHotfix
                                 }
                             }
                         }
-                        var cfg = Math.Max(1, args.QueryInt("num"));
+                        var num = Math.Max(1, args.QueryInt("num"));
                         foreach (var dan in danIds)
                         {
-                            player.GiveBonus(dan, cfg, "GM");
+                            player.GiveBonus(dan, num, "GM");
                         }
                     }
                     break;

@@ -35,7 +35,7 @@ namespace ETHotfix
 
         public static void RefreshOriginAltarAttr(this CultivateData self) => self.RefreshLevels("OriginAltar", self.Role.OriginAltarInfo.Count);
 
-        public static void RefresshCollectSteleAttr(this CultivateData self) => self.RefreshLevels("CollectStele", Sum(self.Role.Player.CollectionStele));
+        public static void RefreshCollectSteleAttr(this CultivateData self) => self.RefreshLevels("CollectStele", Sum(self.Role.Player.CollectionStele));
 
         public static void RefreshFishRodAttr(this CultivateData self) => self.RefreshLevels("FishRod", self.Role.Player.FishingInfo.RodLevel);
 
@@ -59,7 +59,7 @@ namespace ETHotfix
             data.RefreshZodiacAttr();
             data.RefreshPictureAttr();
             data.RefreshOriginAltarAttr();
-            data.RefresshCollectSteleAttr();
+            data.RefreshCollectSteleAttr();
             data.RefreshFishRodAttr();
             data.RefreshFishsAttr();
             data.RefreshHeroSpirit();

@@ -512,7 +512,7 @@ namespace ETHotfix
             }
 
             //算出即将切换的方案中，需要消耗的道具
-            var costEnough = false; //消耗是否不足
+            var costNotEnough = false; //消耗是否不足
             foreach (var key in targetItems.Keys)
             {
                 if (int.TryParse(key, out var itemId))
@@ -523,13 +523,13 @@ namespace ETHotfix
                     if ((reTake.ContainsKey(itemId) ? reTake[itemId] : 0) + player.GetItemNum(itemId) < consume[itemId])
                     {
                         //新方案所需道具，大于原方案可销毁的道具，背包剩余道具之和，这种情况下一律清除各方案记录
-                        costEnough = true;
+                        costNotEnough = true;
                         break;
                     }
                 }
             }
 
-            if (costEnough)
+            if (costNotEnough)
             {
                 //清除各方案记录
                 foreach (var heroConfig in HeroSpiritConfigCategory.Instance.GetAll())
@@ -588,7 +588,7 @@ namespace ETHotfix
             }
 
             info.Plan = plan; //替换方案
-            if (costEnough)
+            if (costNotEnough)
                 QuickUpdate(self, player, plan); //切换完成
 
             info.ResetTime = DateMgr.Game.Now;

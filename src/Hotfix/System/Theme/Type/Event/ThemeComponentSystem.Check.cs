@@ -122,6 +122,6 @@ namespace ETHotfix
             Api.Rank.TryInsertAsync(RankType.Theme + theme.ID, role.Player.Guid, time > 0 ? score * 1000000000L + time : score);
         }
 
-        public static float[] GetDoDgeUnitData(this ThemeComponent self, int unitId) => CommonConfig.DodgeBallUnitData.TryGetValue(unitId.ToString(), out var data) ? data : null;
+        public static float[] GetDodgeUnitData(this ThemeComponent self, int unitId) => CommonConfig.DodgeBallUnitData.TryGetValue(unitId.ToString(), out var data) ? data : null;
     }
 }

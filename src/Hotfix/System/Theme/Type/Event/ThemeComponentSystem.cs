@@ -96,7 +96,7 @@ namespace ETHotfix
             }
             var unitNo = CommonConfig.DodgeBallHero.Length > theme.UnitNo ? theme.UnitNo : 0;
             var unitId = CommonConfig.DodgeBallHero[unitNo];
-            var unitData = SingleComponent<ThemeComponent>.Instance.GetDoDgeUnitData(unitId);
+            var unitData = SingleComponent<ThemeComponent>.Instance.GetDodgeUnitData(unitId);
             if (unitData == null)
             {
                 return ResponseUtil.CommonError("Data_Error");
@@ -211,12 +211,12 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(err);
             }
-            var err2 = self.DoIceSnowDraw(role, theme, num, theme.DrawPool);
-            if (!err2.Item2)
+            var result = self.DoIceSnowDraw(role, theme, num, theme.DrawPool);
+            if (!result.Item2)
             {
                 return ResponseUtil.CommonError("Data_Error");
             }
-            return err2.Item1;
+            return result.Item1;
         }
 
         public static async ETTask<DData> CMD_ICESNOW_DRAW_CHANGE(this ThemeComponent self, Role role, DData args)
@@ -249,7 +249,7 @@ namespace ETHotfix
             }
             var task = theme.GetRandomTask(taskNo);
             IceSnowHouse.DiamondTaskFlag.Set(theme, task.Item1, task.Item2);
-            theme.ClearDiamondTasskProg(taskNo);
+            theme.ClearDiamondTaskProg(taskNo);
             return ResponseUtil.Success;
         }
 
@@ -383,12 +383,12 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(err);
             }
-            var err2 = self.DoSpringOutingDraw(role, theme, num, theme.DrawPool);
-            if (!err2.Item2)
+            var result = self.DoSpringOutingDraw(role, theme, num, theme.DrawPool);
+            if (!result.Item2)
             {
                 return ResponseUtil.CommonError("Data_Error");
             }
-            return err2.Item1;
+            return result.Item1;
         }
 
         private static (DData, bool) DoSpringOutingDraw(this ThemeComponent self, Role role, SpringOutingDraw theme, int num, int pool = 0, int scoreValue = 1)
